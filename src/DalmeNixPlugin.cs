@@ -118,7 +118,7 @@ namespace Get.Front.DalmeNix
                 using (var db = new LiteDatabase($"Password=0000;Filename={_dbPath}"))
                 {
                     sw.Start();
-                    var collection = db.GetCollection<EntitiesDto>("entities");
+                    var collection = db.GetCollection<EntitiesResponse>("entities");
                     foreach (var entity in enititiesList)
                     {
                         // Upsert by Id: existing rows are overwritten and rows no longer returned
@@ -151,7 +151,7 @@ namespace Get.Front.DalmeNix
             {
                 // Reloads the order by id so item statuses are current rather than taken from the
                 // notification.
-                kitchenOrder = PluginContext.Operations.DalmeNixOrderById(kitchenOrder.Id);
+                kitchenOrder = PluginContext.Operations.GetKitchenOrderById(kitchenOrder.Id);
                 foreach (var kitchenOrderItem in kitchenOrder.Items.Where(i => !i.Deleted))
                 {
                     
@@ -194,7 +194,7 @@ namespace Get.Front.DalmeNix
                     {
                         using (var db = new LiteDatabase($"Password=0000;Filename={_dbPath}"))
                         {
-                            var collection = db.GetCollection<EntitiesDto>("entities");
+                            var collection = db.GetCollection<EntitiesResponse>("entities");
                             // Loads the whole collection into memory twice per item; a product
                             // missing from the cache is skipped without a log entry.
                             if (collection.Query().ToList().Any(e => e.Id == kitchenProductItem.Product.Id.ToString()))

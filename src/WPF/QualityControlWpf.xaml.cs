@@ -153,7 +153,7 @@ namespace Get.Front.DalmeNix.WPF
 
                         // Result blocks until the send finishes. 200 and 201 are both treated as
                         // success and record the item guid.
-                        var responseResult = ApiClient.Instance.SendData(requestObj).Result;
+                        var responseResult = ApiClients.ApiClient.Instance.SendData(requestObj).Result;
 
                         PluginContext.Log.Info($"Get result from api client: {responseResult}");
 
