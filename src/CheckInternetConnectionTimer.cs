@@ -31,7 +31,7 @@ namespace Get.Front.DalmeNix
             {
                 // Only an HTTP 200 from this host counts as online; any other status or a
                 // WebException counts as offline.
-                var webRequest = (HttpWebRequest)WebRequest.Create("http://www.google.com");
+                var webRequest = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.CheckConnectionAddress);
                 var response = (HttpWebResponse)webRequest.GetResponse();
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
