@@ -12,8 +12,8 @@ namespace Tests
         public void LostConnectionIsReported()
         {
             var front = Stand.StartFront();
-            CheckInternetConnectionTimer.SetTimer(100);
-            Thread.Sleep(1000);
+            CheckInternetConnectionTimer.SetTimer(500);
+            Thread.Sleep(1500);
             Assert.Empty(front.ErrorMessages);
 
             Settings.Default["CheckConnectionAddress"] = "http://127.0.0.1:1/";

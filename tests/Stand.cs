@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Resto.Front.Api.Data.Kitchen;
 using Stubs;
 
@@ -23,6 +24,13 @@ namespace Tests
 
         private static readonly StandInServer Server = new StandInServer("http://127.0.0.1:18085/",
             Path.Combine(AppContext.BaseDirectory, "products.json"), Records, "admin", "secret");
+
+        static Stand()
+        {
+            // The server stand-in runs in this process beside the plug-in's blocking requests (the
+            // connection timer's among them): enough pool threads keep them from starving each other.
+            ThreadPool.SetMinThreads(32, 32);
+        }
 
         public static FrontHost StartFront(string scaleWeight = "0.25")
         {
