@@ -81,10 +81,9 @@ namespace Get.Front.DalmeNix.WPF
                     {
                         process.StartInfo.FileName = ffmpegPath;
 
-                        // The added extension makes this a new path, so File.Exists below holds
-                        // only if ffmpeg wrote the frame. The extension also tells ffmpeg to write
-                        // a JPEG.
-                        string tempPath = Path.GetTempFileName() + ".jpeg";
+                        // A new name in the temp folder, so File.Exists below holds only if ffmpeg
+                        // wrote the frame. The extension also tells ffmpeg to write a JPEG.
+                        string tempPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpeg");
 
                         // Only I-frames are selected so the saved picture is a full keyframe. The
                         // backslash keeps the comma inside select from being read as a filter
@@ -96,9 +95,12 @@ namespace Get.Front.DalmeNix.WPF
                         process.StartInfo.RedirectStandardOutput = true;
                         process.StartInfo.CreateNoWindow = false;
                         process.Start();
-                        // WaitForExit has no timeout, so the window stays unresponsive until
-                        // ffmpeg exits.
-                        process.WaitForExit();
+                        // The window waits for ffmpeg at most 10 seconds; a stream that doesn't
+                        // answer by then gives no photo.
+                        if (!process.WaitForExit(10000))
+                        {
+                            process.Kill();
+                        }
 
                         if (File.Exists(tempPath))
                         {
@@ -180,8 +182,6 @@ namespace Get.Front.DalmeNix.WPF
                                 break;
                         }
 
-                        DalmeNixPlugin.SendedKitchenItems.Add(DalmeNixPlugin.RequestObj.KitchenItemGuid);
-
                     }
                     catch (Exception ex)
                     {
@@ -192,6 +192,7 @@ namespace Get.Front.DalmeNix.WPF
                 // This runs after every send outcome, because send exceptions are caught inside.
                 // Only a capture exception skips it.
                 Close();
+                Stop();
             }
             catch (Exception ex)
             {
@@ -243,6 +244,7 @@ namespace Get.Front.DalmeNix.WPF
             this.Close();
             // For RTSP, videoSource is never created, so the null check skips this.
             videoSource?.SignalToStop();
+            Stop();
         }
 
         private void ShowNotification(string message)
