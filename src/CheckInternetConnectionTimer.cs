@@ -25,6 +25,11 @@ namespace Get.Front.DalmeNix
 
         }
 
+        public static void StopTimer()
+        {
+            _checkConnectionTimer?.Dispose();
+        }
+
         private static void CheckInternetConnection()
         {
             try

@@ -202,6 +202,11 @@ namespace Get.Front.DalmeNix
                                 var entity = collection.Query().ToList().First(e => e.Id == kitchenProductItem.Product.Id.ToString());
                                 PluginContext.Log.Info("Get product entity from cache " + JsonConvert.SerializeObject(entity));
                                 var weight = CasHelper.GetWeight(out var isConnected);
+                                if (!isConnected)
+                                {
+                                    return;
+                                }
+
                                 // The scale reading is multiplied by the item amount, e.g. 0.25
                                 // read with amount 2 gives 0.5.
                                 var currentChartsWeight = weight * Convert.ToDouble(kitchenProductItem.Amount);
@@ -241,8 +246,8 @@ namespace Get.Front.DalmeNix
 
         public void Dispose()
         {
-            // Only unsubscribes; the connectivity timer keeps running.
             _subscriptions?.Dispose();
+            CheckInternetConnectionTimer.StopTimer();
         }
 
     }
