@@ -102,6 +102,8 @@ namespace Get.Front.DalmeNix.ScaleLogic
                 return unitWeight;
             }
             
+            // Called after a successful connect: the port is released before the constructor throws.
+            _casScaleDevice.Disconnect();
             throw new FormatException(@"Failed to parse the UnitWeight value from the config, check the filled value in the ScaleUnit field!");
         }
 
