@@ -36,7 +36,7 @@ namespace Get.Front.DalmeNix
             {
                 // Only an HTTP 200 from this host counts as online; any other status or a
                 // WebException counts as offline.
-                var webRequest = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.CheckConnectionAddress);
+                var webRequest = WebRequest.Create(Properties.Settings.Default.CheckConnectionAddress);
                 var response = (HttpWebResponse)webRequest.GetResponse();
                 if (HttpStatusCode.OK == response.StatusCode)
                 {

@@ -110,7 +110,7 @@ namespace Get.Front.DalmeNix.WPF
                         }
                         else
                         {
-                            Resto.Front.Api.PluginContext.Log.Info($"Failed to get a screenshot of camera");
+                            PluginContext.Log.Info("Failed to get a screenshot of camera");
                         }
                     }
                 }
@@ -130,20 +130,20 @@ namespace Get.Front.DalmeNix.WPF
                     }
 
                     base64Img = Convert.ToBase64String(array);
-                    Resto.Front.Api.PluginContext.Log.Info($"Get base64 image {base64Img.Substring(0, Math.Min(20, base64Img.Length))}");
+                    PluginContext.Log.Info($"Get base64 image {base64Img.Substring(0, Math.Min(20, base64Img.Length))}");
                     videoSource.SignalToStop();
                 }
 
-                Resto.Front.Api.PluginContext.Log.Info($"Get base64 image {base64Img.Substring(0, Math.Min(20, base64Img.Length))}");
+                PluginContext.Log.Info($"Get base64 image {base64Img.Substring(0, Math.Min(20, base64Img.Length))}");
 
                 // The string is empty only when the RTSP path produced no file.
                 if (string.IsNullOrEmpty(base64Img))
                 {
-                    Resto.Front.Api.PluginContext.Log.Error("Error when trying to convert base64image!");
+                    PluginContext.Log.Error("Error when trying to convert base64image!");
 
                     PluginContext.Operations.AddErrorMessage(
                         "Не удалось сделать фото или его конвертировать!" +
-                        "Пожалуйста обратитесь в службу технической поддержки", "DalmeNix", default(TimeSpan?));
+                        "Пожалуйста обратитесь в службу технической поддержки", "DalmeNix");
                 }
                 else
                 {
@@ -211,7 +211,7 @@ namespace Get.Front.DalmeNix.WPF
                     // the exception is logged, and the image stays empty.
                     videoSource = new VideoCaptureDevice(videoDevices[0].MonikerString);
 
-                    videoSource.NewFrame += new AForge.Video.NewFrameEventHandler((object s, AForge.Video.NewFrameEventArgs e) =>
+                    videoSource.NewFrame += (s, e) =>
                     {
                         // Invoke is synchronous, so e.Frame is copied before the handler returns.
                         // The copy goes into its own stream for the BitmapImage.
@@ -221,11 +221,11 @@ namespace Get.Front.DalmeNix.WPF
                             e.Frame.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp);
                             bitmapImage = new BitmapImage();
                             bitmapImage.BeginInit();
-                            bitmapImage.StreamSource = (Stream)new MemoryStream(ms.ToArray());
+                            bitmapImage.StreamSource = new MemoryStream(ms.ToArray());
                             bitmapImage.EndInit();
                             showVideo.Source = bitmapImage;
                         });
-                    });
+                    };
                     videoSource.Start();
                 }
                 else
@@ -276,7 +276,7 @@ namespace Get.Front.DalmeNix.WPF
             // replaced.
             Stop();
 
-            _rawFramesSource = new RtspViewer.RawFramesReceiving.RawFramesSource(config);
+            _rawFramesSource = new RawFramesSource(config);
             _videoSource = new RealtimeVideoSource(_rawFramesSource);
         }
 
