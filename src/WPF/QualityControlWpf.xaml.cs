@@ -320,7 +320,7 @@ namespace Get.Front.DalmeNix.WPF
             _dispatcher.Invoke(() =>
             {
                 _bitmap.UpdateBitmap(frame, _transformParameters);
-                showVideo.Source = _bitmap.CovertToImage();
+                showVideo.Source = _bitmap.ConvertToImage();
             }, DispatcherPriority.Send);
         }
 

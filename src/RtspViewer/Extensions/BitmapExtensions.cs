@@ -29,7 +29,7 @@ namespace Get.Front.DalmeNix.RtspViewer.Extensions
         /// <summary>
         /// A frozen copy of the bitmap for the window's Image control.
         /// </summary>
-        public static ImageSource CovertToImage(this Bitmap bitmap)
+        public static ImageSource ConvertToImage(this Bitmap bitmap)
         {
             using (var stream = new MemoryStream())
             {
