@@ -51,25 +51,25 @@ namespace Get.Front.DalmeNix.ScaleLogic
                 _casScaleDevice.Update();
                 
                 PluginContext.Log.Info($"Is scale stable: {_casScaleDevice.Stable}");
-                PluginContext.Log.Info($"Weight of product {productName}: {(_casScaleUnit == CASScaleDevice.ScaleUnit.Kg ? _casScaleDevice.Weight : ConvertToGram(_casScaleDevice.Weight))} {_casScaleUnit:G}");
+                PluginContext.Log.Info($"Weight of product {productName}: {(_casScaleUnit == CASScaleDevice.ScaleUnit.Kg ? _casScaleDevice.Weight : ConvertGramsToKilograms(_casScaleDevice.Weight))} {_casScaleUnit:G}");
                 
                 // None follows the unit reported by the scale, while Kg and Gr force the
                 // conversion regardless of the device unit.
                 switch (_unitWeightFromConfig)
                 {
                     case UnitWeight.None:
-                        PluginContext.Log.Info($"Weight of product {productName}: {(_casScaleUnit == CASScaleDevice.ScaleUnit.Kg ? _casScaleDevice.Weight : ConvertToGram(_casScaleDevice.Weight))} {_casScaleUnit:G}");
+                        PluginContext.Log.Info($"Weight of product {productName}: {(_casScaleUnit == CASScaleDevice.ScaleUnit.Kg ? _casScaleDevice.Weight : ConvertGramsToKilograms(_casScaleDevice.Weight))} {_casScaleUnit:G}");
                         // When the device reports in Kg, the value is returned as is; any other
-                        // unit goes through ConvertToGram.
-                        return _casScaleUnit == CASScaleDevice.ScaleUnit.Kg ? _casScaleDevice.Weight : ConvertToGram(_casScaleDevice.Weight);
+                        // unit goes through ConvertGramsToKilograms.
+                        return _casScaleUnit == CASScaleDevice.ScaleUnit.Kg ? _casScaleDevice.Weight : ConvertGramsToKilograms(_casScaleDevice.Weight);
                     
                     case UnitWeight.Kg:
                         PluginContext.Log.Info($"Weight of product {productName}: {_casScaleDevice.Weight}");
                         return _casScaleDevice.Weight;
 
                     case UnitWeight.Gr:
-                        PluginContext.Log.Info($"Weight of product {productName}: {ConvertToGram(_casScaleDevice.Weight)}");
-                        return ConvertToGram(_casScaleDevice.Weight);
+                        PluginContext.Log.Info($"Weight of product {productName}: {ConvertGramsToKilograms(_casScaleDevice.Weight)}");
+                        return ConvertGramsToKilograms(_casScaleDevice.Weight);
 
                     default:
                         throw new ArgumentException("Unknown unit weight!");
@@ -89,7 +89,7 @@ namespace Get.Front.DalmeNix.ScaleLogic
         /// <summary>
         /// The value is divided by 1000, so 500 becomes 0.5.
         /// </summary>
-        private double ConvertToGram(double currentWeight)
+        private double ConvertGramsToKilograms(double currentWeight)
         {
             return currentWeight / 1000;
         }
