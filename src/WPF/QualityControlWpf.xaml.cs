@@ -12,6 +12,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Net;
 using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Media;
@@ -161,20 +162,20 @@ namespace Get.Front.DalmeNix.WPF
 
                         switch (responseResult)
                         {
-                            case 200:
+                            case (int)HttpStatusCode.OK:
                                 DalmeNixPlugin.SendedKitchenItems.Add(requestObj.KitchenItemGuid);
                                 PluginContext.Log.Info($"Adding kithen item: {requestObj.KitchenItemGuid} in cache!");
                                 ShowNotification("Данные успешно отправлены на сервер!");
                                 break;
-                            case 201:
+                            case (int)HttpStatusCode.Created:
                                 DalmeNixPlugin.SendedKitchenItems.Add(requestObj.KitchenItemGuid);
                                 PluginContext.Log.Info($"Adding kithen item: {requestObj.KitchenItemGuid} in cache!");
                                 ShowNotification("Данные успешно отправлены на сервер!");
                                 break;
-                            case 504:
+                            case (int)HttpStatusCode.GatewayTimeout:
                                 ShowNotification("Не удалось отправить данные на сервер, пожалуйста повторите отправку позже!");
                                 break;
-                            case 404:
+                            case (int)HttpStatusCode.NotFound:
                                 ShowNotification("Не удалось отправить данные на сервер, проверьте доступ в интернет!");
                                 break;
                             default:
